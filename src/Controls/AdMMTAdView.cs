@@ -28,6 +28,15 @@ public class AdMMTAdView : View, IAdMMTAdView
         set => SetValue(AdSizeProperty, value);
     }
 
+    public static readonly BindableProperty BannerModeProperty =
+        BindableProperty.Create(nameof(BannerMode), typeof(CollapsibleBannerMode), typeof(AdMMTAdView), CollapsibleBannerMode.None);
+
+    public CollapsibleBannerMode BannerMode
+    {
+        get => (CollapsibleBannerMode)GetValue(BannerModeProperty);
+        set => SetValue(BannerModeProperty, value);
+    }
+
     public event EventHandler? AdsClicked;
     public event EventHandler? AdsClosed;
     public event EventHandler? AdsImpression;

@@ -10,7 +10,7 @@ using System;
 
 namespace Plugin.CaltaFen.Platforms.iOS
 {
-    internal class AdMMTAdViewHandler : ViewHandler<IAdMMTAdView, GAMBannerView>
+    internal class AdMMTAdViewHandler : ViewHandler<IAdMMTAdView, GAMBannerView>, IAdMMTAdViewHandler
     {
         public static PropertyMapper<IAdMMTAdView, AdMMTAdViewHandler> Mapper = new PropertyMapper<IAdMMTAdView, AdMMTAdViewHandler>(ViewMapper)
         {
@@ -97,7 +97,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
                 // does not resize the banner.
                 gADAdSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIKit.UIScreen.MainScreen.Bounds.Width);
             }
-            else if (VirtualView.AdSize == BannerSize.Standard)
+            else if (VirtualView.AdSize == BannerSize.Banner)
             {
                 gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(320, 50));
             }
@@ -152,7 +152,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
             return viewController;
         }
 
-        void LoadAd(CollapsibleBannerMode bannerMode = CollapsibleBannerMode.None)
+        public void LoadAd(CollapsibleBannerMode bannerMode = CollapsibleBannerMode.None)
         {
             // Without an ad unit ID nothing is requested, and the reason is logged only in debug
             // mode.

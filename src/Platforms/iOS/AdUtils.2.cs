@@ -3,7 +3,7 @@ namespace Plugin.CaltaFen.Platforms.iOS;
 /// <summary>
 /// Logging helper with an empty body, so calls have no effect.
 /// </summary>
-internal static class AdUtils
+internal static partial class AdUtils
 {
     internal static void LogConsentDetails(string purposeConsent, 
         string purposeLi, 

@@ -2,7 +2,7 @@ using Foundation;
 
 namespace Plugin.CaltaFen.Platforms.iOS;
 
-internal static class AdUtils
+internal static partial class AdUtils
 {
     internal static bool GDPRApplies() {
         // IntForKey returns 0 for a missing key, so an absent value counts as not applying.

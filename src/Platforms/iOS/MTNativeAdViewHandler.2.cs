@@ -105,7 +105,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
 
             _contentNative = null;
             _contentLogical = (IView)_mView.ContentTemplate.CreateContent();
-            var contentView = _contentLogical!.ToPlatform(MauiContext);
+            var contentView = (UIView)_contentLogical!.ToPlatform(MauiContext);
             _contentNative = contentView;
 
             // Must be false before adding constraints, or autoresizing constraints conflict with

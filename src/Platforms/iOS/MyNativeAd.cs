@@ -33,7 +33,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
 
         public override void DidRecordClick(NativeAd nativeAd)
         {
-            _caltaFen.MOnNativeAdOpened();
+            _caltaFen.MOnNativeAdClicked();
         }
 
         public override void DidRecordSwipeGestureClick(NativeAd nativeAd)
@@ -42,20 +42,17 @@ namespace Plugin.CaltaFen.Platforms.iOS
 
         public override void WillPresentScreen(NativeAd nativeAd)
         {
-            // Opening is reported both on click and on screen presentation, so the app can see two
-            // opened events per click.
+            // A click reports clicked; opening is reported once, when the screen is presented.
             _caltaFen.MOnNativeAdOpened();
         }
 
         public override void WillDismissScreen(NativeAd nativeAd)
         {
-            _caltaFen.MOnNativeAdClosed();
         }
 
         public override void DidDismissScreen(NativeAd nativeAd)
         {
-            // Closing is reported both on will-dismiss and did-dismiss, so the app receives it
-            // twice per dismissal.
+            // Closing is reported once per dismissal, when it has finished.
             _caltaFen.MOnNativeAdClosed();
         }
     }

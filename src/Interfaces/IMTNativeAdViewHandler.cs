@@ -1,0 +1,7 @@
+namespace Plugin.CaltaFen.Interfaces
+{
+    public interface IMTNativeAdViewHandler
+    {
+        void ShowNativeAd();
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.Maui;
+
+namespace Plugin.CaltaFen.Interfaces
+{
+    public interface IMTRatingView : IView
+    {
+    }
+}
