@@ -7,8 +7,8 @@ namespace Plugin.CaltaFen
     /// </summary>
     public static class CrossCaltaFen
     {
-        private static readonly Lazy<IMTAdmob> Implementation = new(() => new CaltaFen());
+        private static IMTAdmob? _current;
 
-        public static IMTAdmob Current => Implementation.Value;
+        public static IMTAdmob Current => LazyInitializer.EnsureInitialized(ref _current, () => new CaltaFen());
     }
 }
