@@ -33,12 +33,19 @@ admob.LoadRewarded("ca-app-pub-3940256099942544/1712485313");
 admob.ShowRewarded();
 root.DismissViewController(true, null);
 
-Console.WriteLine("[page] Banner");
+Console.WriteLine("[page] Banners");
 var banner = new MTAdView();
+var adManagerBanner = new AdMMTAdView { AdsId = "/21775744923/example/fixed-size-banner", AdSize = BannerSize.MediumRectangle };
 foreach (var adEvent in typeof(MTAdView).GetEvents(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
     AppDelegate.Print(banner, adEvent, "banner ");
-var page = new ContentPage { Content = banner };
+foreach (var adEvent in typeof(AdMMTAdView).GetEvents(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+    AppDelegate.Print(adManagerBanner, adEvent, "Ad Manager banner ");
+var page = new ContentPage { Content = new VerticalStackLayout { banner, adManagerBanner } };
 root.View.AddSubview((UIView)page.ToPlatform(AppDelegate.MauiContext!));
+
+Console.WriteLine("[user] Taps the banner, then closes what it opened");
+((MT.GMA.iOS.GADBannerView)banner.Handler!.PlatformView!).Tap();
+root.DismissViewController(true, null);
 
 class AppDelegate : UIApplicationDelegate
 {

@@ -71,7 +71,7 @@ public class GADBannerView : UIView
     /// <summary>A filled banner is shown at once, so its impression follows the ad.</summary>
     public void LoadRequest(GADRequest request)
     {
-        var missing = string.IsNullOrEmpty(AdUnitID) ? "an ad unit ID" : RootViewController == null ? "a root view controller" : null;
+        var missing = string.IsNullOrEmpty(AdUnitID) ? "ad unit ID" : RootViewController == null ? "root view controller" : null;
         if (missing != null)
         {
             Delegate?.DidFailToReceiveAd(this, new NSError(GADMobileAds.ErrorDomain, 0, $"Invalid request: the banner has no {missing}."));

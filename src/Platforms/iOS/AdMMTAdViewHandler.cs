@@ -58,7 +58,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
             platformView.Delegate = new MTGAMBannerViewDelegate(VirtualView, this);
             // The ad unit ID is read once here, while the response info is read through the lambda
             // only when a paid event arrives.
-            platformView.PaidEventHandler = MTPaidEvents.Create((CaltaFen)CrossCaltaFen.Current, MTAdFormat.Banner, platformView.AdUnitID, () => platformView.ResponseInfo);
+            platformView.PaidEventHandler = MTPaidEvents.Create((CaltaFen)CrossCaltaFen.Current, MTAdFormat.Banner, VirtualView.AdsId, () => platformView.ResponseInfo);
             // When banners can already load, the ad loads immediately and neither event is
             // subscribed.
             if (CrossCaltaFen.Current.CanLoadBanners)
