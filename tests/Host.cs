@@ -7,6 +7,7 @@ using Plugin.CaltaFen;
 using Plugin.CaltaFen.Interfaces;
 using Plugin.CaltaFen.Platforms.iOS;
 using UIKit;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -33,12 +34,18 @@ public abstract class PluginTest : IDisposable
 
     protected PluginTest()
     {
-        Root.DismissViewController(false, null);
-        Current.SetValue(null, null);
         NSBundle.MainBundle.InfoDictionary["GADApplicationIdentifier"] = "ca-app-pub-3940256099942544~1458002511";
         NSBundle.MainBundle.InfoDictionary.Remove("NSUserTrackingUsageDescription");
         UMPConsentInformation.SharedInstance.Reset();
         NativeAdManager.NativeAds.Clear();
+        Relaunch();
+    }
+
+    /// <summary>A new launch of the app: a new plug-in, whose events are recorded from now on.</summary>
+    protected void Relaunch()
+    {
+        Current.SetValue(null, null);
+        Events.Clear();
         foreach (var pluginEvent in typeof(IMTAdmob).GetEvents())
         {
             EventHandler<EventArgs> record = (_, e) => Events.Add((pluginEvent.Name, e));
@@ -55,8 +62,23 @@ public abstract class PluginTest : IDisposable
     /// <summary>Begins behind the licence check, as only a test may.</summary>
     protected static void BeginLicensed() => Licensed.SetValue(null, true);
 
+    /// <summary>Waits for work that goes on after a call returns, such as the tracking prompt.</summary>
+    protected static void WaitFor(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!condition() && DateTime.UtcNow < deadline)
+            Thread.Sleep(20);
+        Assert.True(condition());
+    }
+
     /// <summary>The user closes what is presented over the app.</summary>
     protected static void CloseAd() => Root.DismissViewController(true, null);
 
-    public void Dispose() => Licensed.SetValue(null, false);
+    /// <summary>Disabled first, so that closing what is still shown starts no new ad.</summary>
+    public void Dispose()
+    {
+        Admob.IsEnabled = false;
+        CloseAd();
+        Licensed.SetValue(null, false);
+    }
 }
