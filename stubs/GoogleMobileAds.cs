@@ -22,6 +22,8 @@ public class GADMobileAds : NSObject
 {
     internal const string ErrorDomain = "com.google.admob";
 
+    private bool _inspectorOpen;
+
     public static GADMobileAds SharedInstance { get; } = new();
 
     public GADRequestConfiguration RequestConfiguration { get; } = new();
@@ -36,15 +38,23 @@ public class GADMobileAds : NSObject
 
     public void Start(GADInitializationCompletionHandler? completionHandler) => completionHandler?.Invoke(new GADInitializationStatus());
 
-    /// <summary>Presents the inspector over the controller; the completion runs when it is closed.</summary>
+    /// <summary>
+    /// Presents the inspector over the controller; the completion runs when it is closed, or at
+    /// once with an error while an inspector is already open.
+    /// </summary>
     public void PresentAdInspector(UIViewController viewController, Action<NSError?>? completionHandler)
     {
-        if (viewController.PresentedViewController != null)
+        if (_inspectorOpen)
         {
-            completionHandler?.Invoke(new NSError(ErrorDomain, 2, "The view controller is already presenting another controller."));
+            completionHandler?.Invoke(new NSError(ErrorDomain, 3, "The ad inspector is already open."));
             return;
         }
-        viewController.PresentViewController(new GADAdScreenViewController(() => { }, () => completionHandler?.Invoke(null)), true, null);
+        _inspectorOpen = true;
+        viewController.PresentViewController(new GADAdScreenViewController(() => { }, () =>
+        {
+            _inspectorOpen = false;
+            completionHandler?.Invoke(null);
+        }), true, null);
     }
 
     [DllImport("libobjc.A.dylib")]
