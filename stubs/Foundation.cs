@@ -80,8 +80,6 @@ public class NSDictionary : NSObject
         return dictionary;
     }
 
-    public nuint Count => (nuint)Items.Count;
-
     public NSObject? this[string key] => Items.GetValueOrDefault(new NSString(key));
 
     protected void Add(object[] objects, object[] keys)
