@@ -17,7 +17,7 @@ internal static partial class AdUtils
     internal static bool HasConsentForPurposeN(int index) {
         var defaults = NSUserDefaults.StandardUserDefaults;
         var purposeConsents = defaults.StringForKey("IABTCF_PurposeConsents"); // A string of 1s and 0s
-        return !string.IsNullOrEmpty(purposeConsents) && index >= 0 && index < purposeConsents.Length - 1
+        return !string.IsNullOrEmpty(purposeConsents) && index >= 0 && index < purposeConsents.Length
             && purposeConsents[index] == '1';
     }
 

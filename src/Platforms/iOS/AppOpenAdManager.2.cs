@@ -72,6 +72,7 @@ internal class AppOpenAdManager : FullScreenContentDelegate
         var viewController = Platform.GetCurrentViewController();
         if (viewController != null)
         {
+            IsShowingAd = true;
             ((AppOpenAd)MTAdmob.OpenAd)?.Present(viewController);
             _isShown = true;
         }
@@ -89,13 +90,13 @@ internal class AppOpenAdManager : FullScreenContentDelegate
     }
 
     /// <summary>
-    /// A failed presentation triggers a new load, but LoadAd returns early while the stored ad
-    /// still counts as available.
+    /// A failed presentation drops the stored ad and triggers a new load.
     /// </summary>
     public override void DidFailToPresentFullScreenContent (FullScreenPresentingAd ad, NSError error)
     {
         IsShowingAd = false;
         Console.WriteLine($"ad failed To present full screen content with error {error.LocalizedDescription}.");
+        MTAdmob.OpenAd = null;
         LoadAd();
     }
 
@@ -103,6 +104,8 @@ internal class AppOpenAdManager : FullScreenContentDelegate
     {
         IsShowingAd = false;
         Console.WriteLine("App Open ad present finished.");
+        // A shown ad is used up, so the next resume loads a new one.
+        MTAdmob.OpenAd = null;
     }
 
     public override void DidRecordClick (FullScreenPresentingAd ad)
@@ -116,8 +119,8 @@ internal class AppOpenAdManager : FullScreenContentDelegate
     }
 
     /// <summary>
-    /// On a failed load (ad null) the flag is still set and another load starts at once, so
-    /// repeated failures keep retrying with no delay.
+    /// On a failed load (ad null) the flag is still set; the next ShowAdIfAvailable, on resume,
+    /// loads again.
     /// </summary>
     private void OnAppOpenAdLoaded(AppOpenAd ad, NSError error)
     {
@@ -125,7 +128,6 @@ internal class AppOpenAdManager : FullScreenContentDelegate
         if (ad == null)
         {
             MTAdmob.IsAppOpenAdShown = true;
-            LoadAd();
             return;
         }
 
@@ -134,7 +136,6 @@ internal class AppOpenAdManager : FullScreenContentDelegate
         if (MTAdmob.ShouldShowAppOpenAd())
         {
             _isShown = false;
-            IsShowingAd = true;
             MTAdmob.IsAppOpenAdShown = true;
             MTAdmob.OpenAd = ad;
             ad.FullScreenContentDelegate = this;

@@ -4,13 +4,13 @@ using MT.Admob;
 namespace Plugin.CaltaFen.Platforms.iOS;
 
 /// <summary>
-/// Every callback except presentation clears IsAppOpenAdShown, including clicks and impressions.
+/// Presentation, impressions and clicks, which come while the ad is on screen, set IsAppOpenAdShown;
+/// a failed presentation and a dismissal clear it.
 /// </summary>
 internal class MyAppOpenAd: AppOpenAd
 {
     public override void DidPresentFullScreenContent (FullScreenPresentingAd ad)
     {
-        // The only callback that sets the flag.
         MTAdmob.IsAppOpenAdShown = true;   
     }
 
@@ -26,11 +26,11 @@ internal class MyAppOpenAd: AppOpenAd
 
     public override void DidRecordClick (FullScreenPresentingAd ad)
     {
-        MTAdmob.IsAppOpenAdShown = false;        
+        MTAdmob.IsAppOpenAdShown = true;        
     }
 
     public override void DidRecordImpression (FullScreenPresentingAd ad)
     {
-        MTAdmob.IsAppOpenAdShown = false;               
+        MTAdmob.IsAppOpenAdShown = true;               
     }
 }

@@ -46,11 +46,11 @@ internal class NativeAdManager : NSObject, INativeAdLoaderDelegate
         }
     }
 
-    public void DestroyExpiredAds()
+    public void DestroyExpiredAds(double hours = 1)
     {
-        // Removes ads one hour old or more; example: loaded at 09:00, removed by a call at 10:00
-        // or later.
-        foreach (var nAd in NativeAds.Where(x => (DateTime.Now - x.LoadTime).TotalHours >= 1).ToList())
+        // Removes ads the given hours old or more; example: with one hour, loaded at 09:00, removed
+        // by a call at 10:00 or later.
+        foreach (var nAd in NativeAds.Where(x => (DateTime.Now - x.LoadTime).TotalHours >= hours).ToList())
         {
             nAd.NativeAd.Dispose();
             NativeAds.Remove(nAd);

@@ -155,10 +155,11 @@ namespace Plugin.CaltaFen.Platforms.iOS
             if (mAdsLoader.IsAdLoaded(queueId))
             {
                 var myAd = mAdsLoader.GetAd(queueId);
+                NSError? presentError = null;
 
                 // The view controller is fetched once for CanPresent and again for Present, so the
                 // two calls can receive different controllers.
-                if (myAd is not null && myAd.MyAdvert.CanPresent(mTAdmobImplementation.GetViewController(), out var presentError))
+                if (myAd is not null && myAd.MyAdvert.CanPresent(mTAdmobImplementation.GetViewController(), out presentError))
                 {
                     var root = mTAdmobImplementation.GetViewController();
 
@@ -169,10 +170,19 @@ namespace Plugin.CaltaFen.Platforms.iOS
                     // Handler called when the user earns the reward
                     myAd.MyAdvert.Present(root, DidEarnReward);
                 }
+                else if (myAd is not null)
+                {
+                    mTAdmobImplementation.MOnRewardFailedToShow(new()
+                    {
+                        ErrorCode = (int?)presentError?.Code,
+                        ErrorDomain = presentError?.Domain,
+                        ErrorMessage = presentError?.LocalizedDescription,
+                    });
+                }
 
                 // The ad leaves the queue whether or not it was presented, so an ad that
-                // CanPresent rejects is dropped, never retried. When GetAd returns null, the null
-                // is what gets passed to RemoveAd.
+                // CanPresent rejects is dropped, never retried, and its failure is reported. When
+                // GetAd returns null, the null is what gets passed to RemoveAd.
                 mAdsLoader.RemoveAd(myAd, queueId);
             }
             else if (CrossCaltaFen.Current.DebugMode)

@@ -85,7 +85,8 @@ internal class RewardedInterstitialService : GADFullScreenContentDelegate
             if (_mAdsLoader.IsAdLoaded(queueId))
             {
                 var myAd = _mAdsLoader.GetAd(queueId);
-                if (myAd != null && myAd.MyAdvert.CanPresent(_mTAdmobImplementation.GetViewController(), out _))
+                NSError? error = null;
+                if (myAd != null && myAd.MyAdvert.CanPresent(_mTAdmobImplementation.GetViewController(), out error))
                 {
                     var viewController = _mTAdmobImplementation.GetViewController();
                     // The reward callback reads the ad from this field, so a later show replaces
@@ -104,8 +105,17 @@ internal class RewardedInterstitialService : GADFullScreenContentDelegate
                         }
                     });
                 }
+                else if (myAd != null)
+                {
+                    _mTAdmobImplementation.MOnRewardFailedToShow(new MTEventArgs
+                    {
+                        ErrorCode = (int?)error?.Code,
+                        ErrorDomain = error?.Domain,
+                        ErrorMessage = error?.LocalizedDescription
+                    });
+                }
                 // The ad is removed from its queue even when it could not be presented, so an ad
-                // that fails CanPresent is never offered again.
+                // that fails CanPresent is never offered again; its failure is reported.
                 _mAdsLoader.RemoveAd(myAd, queueId);
             }
             else if (CrossCaltaFen.Current.DebugMode)

@@ -279,6 +279,6 @@ internal class UMPImplementation
     }
     internal void DestroyExpiredNativeAds(double hours)
     {
-        _nativeAdManager?.DestroyExpiredAds();
+        _nativeAdManager?.DestroyExpiredAds(hours);
     }
 }
