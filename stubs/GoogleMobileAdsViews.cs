@@ -155,7 +155,7 @@ public class NativeAd : NSObject
 
     public string? Advertiser { get; }
 
-    public decimal? StarRating => null;
+    public decimal? StarRating { get; set; }
 
     public string? Store => null;
 

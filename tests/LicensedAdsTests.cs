@@ -1,7 +1,11 @@
 using Foundation;
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Platform;
 using MT.GMA.iOS;
+using Plugin.CaltaFen;
 using Plugin.CaltaFen.Controls;
 using Plugin.CaltaFen.Extra;
 using UIKit;
@@ -148,6 +152,42 @@ public class LicensedAdsTests : PluginTest
         Assert.NotNull(adView.NativeAd);
         Assert.Equal(new[] { "OnNativeAdLoaded", "OnNativeAdImpression", "OnAdPaid", "OnNativeAdClicked", "OnNativeAdOpened", "OnNativeAdClosed" }, EventNames);
         Assert.Empty(Plugin.CaltaFen.Platforms.iOS.NativeAdManager.NativeAds);
+    }
+
+    /// <summary>A row of star images that the app's own handler turns into a UIStackView.</summary>
+    private class StarRow : HorizontalStackLayout
+    {
+    }
+
+    private class StarRowHandler() : ViewHandler<IView, UIStackView>(ViewMapper)
+    {
+        protected override UIStackView CreatePlatformView() => new();
+
+        protected override void ConnectHandler(UIStackView platformView)
+        {
+            base.ConnectHandler(platformView);
+            foreach (var star in (Microsoft.Maui.ILayout)VirtualView)
+                platformView.AddSubview((UIView)star.ToPlatform(MauiContext!));
+        }
+    }
+
+    [Fact]
+    public void Native_ad_star_rating_shows_as_many_stars_as_the_rating()
+    {
+        InitLicensed();
+        Admob.LoadNativeAd();
+        Plugin.CaltaFen.Platforms.iOS.NativeAdManager.NativeAds[0].NativeAd.StarRating = 2;
+        var context = new MauiContext(MauiApp.CreateBuilder().UseUIKitHandlers().UseCaltaFen()
+            .ConfigureMauiHandlers(handlers => handlers.AddHandler<StarRow, StarRowHandler>()).Build().Services);
+        var view = new MTNativeAdView
+        {
+            ContentTemplate = new ControlTemplate(() => new StarRow { AutomationId = "StarRating", Children = { new Image(), new Image(), new Image(), new Image(), new Image() } })
+        };
+        var adView = (GADNativeAdView)view.ToPlatform(context);
+
+        view.ShowNativeAd();
+
+        Assert.Equal(new[] { false, false, true, true, true }, ((UIStackView)adView.StarRatingView!).ArrangedSubviews.Select(star => star.Hidden));
     }
 
     [Fact]

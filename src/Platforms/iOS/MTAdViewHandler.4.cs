@@ -155,6 +155,14 @@ namespace Plugin.CaltaFen.Platforms.iOS
 
             int screenHeight = (int)UIScreen.MainScreen.Bounds.Size.Height;
             int statusBarHeight = (int)UIApplication.SharedApplication.StatusBarFrame.Height;
+
+            // The vertical constraint of an earlier load is dropped, since it may tie the banner to
+            // the other edge; the branch below ties it anew to the parent's top or bottom.
+            var earlierTopAnchor = VirtualView.ParentView.Constraints.FirstOrDefault(c => c.Identifier == "topAnchor");
+            if (earlierTopAnchor != null)
+            {
+                earlierTopAnchor.Active = false;
+            }
           
             if (VirtualView.VerticalAlignment == MTAdmob.Google.MobileAds.Extra.MTBannerAlignment.Bottom)
             {
@@ -172,7 +180,8 @@ namespace Plugin.CaltaFen.Platforms.iOS
                     PlatformView.AdSize = adSize;
 
                     // Constraints are looked up by Identifier so that repeated loads update one
-                    // constraint instead of stacking new ones.
+                    // constraint instead of stacking new ones; the earlier top anchor was dropped
+                    // above, so it is made anew.
                     topAnchor = VirtualView.ParentView.Constraints.FirstOrDefault(c => c.Identifier == "topAnchor");
                     centerAnchor = VirtualView.ParentView.Constraints.FirstOrDefault(c => c.Identifier == "centerAnchor");
 
@@ -262,8 +271,14 @@ namespace Plugin.CaltaFen.Platforms.iOS
                 topAnchor = VirtualView.ParentView.Constraints.FirstOrDefault(c => c.Identifier == "topAnchor");
                 centerAnchor = VirtualView.ParentView.Constraints.FirstOrDefault(c => c.Identifier == "centerAnchor");
 
-                // A constraint left by an earlier load is reused, with only its offset reset.
-                if (topAnchor != null)
+                // The banner's top edge sits on the parent's top.
+                if (topAnchor == null)
+                {
+                    topAnchor = PlatformView.TopAnchor.ConstraintEqualTo(VirtualView.ParentView.TopAnchor);
+                    topAnchor.Identifier = "topAnchor";
+                    topAnchor.Active = true;
+                }
+                else
                 {
                     topAnchor.Constant = 0;
                 }

@@ -74,6 +74,9 @@ internal partial class MTAdViewHandler : ViewHandler<IMTAdView, BannerView>, IMT
         Console.WriteLine($"Failed ad: {e.P1.LocalizedDescription}");
             PlatformView.Hidden = false;
        Console.WriteLine($"Failed ad: {e.P1.LocalizedDescription}");
+        // LoadAd marked the banner loaded when it sent the request; the failure takes that back.
+        MTAdmob.BannerLoaded = false;
+        VirtualView.IsBannerAdLoaded = false;
         VirtualView?.OnAdFailedToLoad(new MTAdmobErrorOccurredEventArgs()
         {
             ErrorCode = (int)e.P1.Code,
@@ -91,10 +94,10 @@ internal partial class MTAdViewHandler : ViewHandler<IMTAdView, BannerView>, IMT
 	        if (VirtualView.ShowAds && !MTAdmob.SubscribedtoRemoveAdsProduct && MTAdmob.RemoveAds)
 	        {
                 PlatformView.RootViewController = Platform.GetCurrentViewController();
-                PlatformView.AdUnitId = MTAdmob.iOSAdsAppId;
+                PlatformView.AdUnitId = VirtualView.AdsId;
 	            PlatformView.LoadRequest(Request.GetDefaultRequest());
 	            // Marked loaded as soon as the request is sent; _adView_AdReceived sets
-	            // BannerLoaded again on arrival.
+	            // BannerLoaded again on arrival, and _adView_ReceiveAdFailed clears both.
 	            VirtualView.IsBannerAdLoaded = true;
 	            MTAdmob.BannerLoaded = true;
 	        }

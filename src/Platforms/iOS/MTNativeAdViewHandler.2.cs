@@ -163,13 +163,16 @@ namespace Plugin.CaltaFen.Platforms.iOS
                 // visible.
                 if (nativeAd.StarRating != null)
                 {
+                    var star = 0;
                     foreach (var v in starRatingView.ArrangedSubviews)
                     {
                         if (v is UIImageView imageViewRating)
                         {
-                            // Every arranged image gets the same bundled image whatever the rating
-                            // value; a missing "star_filled" resource leaves a null image.
+                            // Each arranged image is one star, shown once the rating reaches it: a
+                            // rating of 2 shows two stars. A missing "star_filled" resource leaves
+                            // a null image.
                             imageViewRating.Image = UIImage.FromBundle("star_filled");
+                            imageViewRating.Hidden = nativeAd.StarRating < ++star;
                         }
                     }
 
