@@ -645,13 +645,13 @@ namespace Plugin.CaltaFen
 					//request for RDP treatment; otherwise, set "gad_rdp" to false for a DDU request.
 					NSUserDefaults.StandardUserDefaults.SetBool(true, "gad_rdp");
 				}
+				else
+					NSUserDefaults.StandardUserDefaults.SetBool(false, "gad_rdp");
 				if (CrossCaltaFen.Current.ComplyWithFamilyPolicies)
 				{
-					// This overwrites the public MaxAdContentRating property itself and replaces
-					// the rating written above. The G rating therefore sticks even after
-					// ComplyWithFamilyPolicies is turned off.
-					CrossCaltaFen.Current.MaxAdContentRating = MTMaxAdContentRating.MaxAdContentRatingG;
-					GADMobileAds.SharedInstance.RequestConfiguration.MaxAdContentRating = CrossCaltaFen.Current.GetAdContentRatingString();
+					// This replaces the rating written above with G while ComplyWithFamilyPolicies
+					// is on; the app's MaxAdContentRating stays for the requests made once it is off.
+					GADMobileAds.SharedInstance.RequestConfiguration.MaxAdContentRating = GADMaxAdContentRating.General.ToString();
 					hasExtras = true;
 				}
 				// Collapsible placement is licensed only. Top and Bottom each add the single
@@ -832,10 +832,11 @@ namespace Plugin.CaltaFen
 					//request for RDP treatment; otherwise, set "gad_rdp" to false for a DDU request.
 					NSUserDefaults.StandardUserDefaults.SetBool(true, "gad_rdp");
 				}
+				else
+					NSUserDefaults.StandardUserDefaults.SetBool(false, "gad_rdp");
 				if (CrossCaltaFen.Current.ComplyWithFamilyPolicies)
 				{
-					CrossCaltaFen.Current.MaxAdContentRating = MTMaxAdContentRating.MaxAdContentRatingG;
-					GADMobileAds.SharedInstance.RequestConfiguration.MaxAdContentRating = CrossCaltaFen.Current.GetAdContentRatingString();
+					GADMobileAds.SharedInstance.RequestConfiguration.MaxAdContentRating = GADMaxAdContentRating.General.ToString();
 					hasExtras = true;
 				}
 				if (CrossCaltaFen.Current.IsLicensed && bannerMode != CollapsibleBannerMode.None)

@@ -33,7 +33,7 @@ public class RequestTests : PluginTest
         Assert.True(NSUserDefaults.StandardUserDefaults.BoolForKey("gad_rdp"));
         var configuration = GADMobileAds.SharedInstance.RequestConfiguration;
         Assert.Equal("G", configuration.MaxAdContentRating);
-        Assert.Equal(MTMaxAdContentRating.MaxAdContentRatingG, Admob.MaxAdContentRating);
+        Assert.Equal(MTMaxAdContentRating.MaxAdContentRatingMa, Admob.MaxAdContentRating);
         Assert.Equal(new[] { "device-1" }, configuration.TestDeviceIdentifiers);
         Assert.True(configuration.TagForChildDirectedTreatment);
         Assert.Equal(GADPublisherPrivacyPersonalizationState.Disabled, configuration.PublisherPrivacyPersonalizationState);
