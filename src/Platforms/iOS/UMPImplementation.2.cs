@@ -29,7 +29,7 @@ internal class UMPImplementation
     private readonly bool _handleTrackingAuthorization;
 
     public UMPImplementation(CaltaFen caltaFen, string? nativeAdsId = null, string? openAdsId = null, 
-        bool tagForUnderAgeOfConsent = false, string[]? testDeviceIdses = null, 
+        bool tagForUnderAgeOfConsent = false, string[]? testDeviceIds = null, 
         UMPDebugGeography geography = UMPDebugGeography.Disabled,
         bool initialiseConsentAtStartup = true, bool handleTrackingAuthorization = true)
     {
@@ -49,7 +49,7 @@ internal class UMPImplementation
         if (!string.IsNullOrEmpty(nativeAdsId))
             _nativeAdsId = nativeAdsId;
         _tagForUnderAgeOfConsent = tagForUnderAgeOfConsent;
-        _testDeviceIds = testDeviceIdses;
+        _testDeviceIds = testDeviceIds;
         _geography = geography;
         _initialiseConsentAtStartup = initialiseConsentAtStartup;
         _handleTrackingAuthorization = handleTrackingAuthorization;
@@ -59,7 +59,7 @@ internal class UMPImplementation
         AdManagerRewardInterstitialService = new AdMRewardInterstitialService(caltaFen);
 
         //when this is called from the constructor this is not a manual request
-        InternalInitialiseConsent(false, tagForUnderAgeOfConsent, testDeviceIdses, geography);
+        InternalInitialiseConsent(false, tagForUnderAgeOfConsent, testDeviceIds, geography);
     }
 
     public void InitialiseConsent(bool? tagForUnderAgeOfConsent = null, string[]? testDeviceIds = null, UMPDebugGeography? geography = null)

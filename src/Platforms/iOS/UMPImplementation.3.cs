@@ -25,7 +25,7 @@ internal class UMPImplementation
     private bool _manualRequest;
 
     public UMPImplementation(CaltaFen caltaFen, string nativeAdsId = null, string openAdsId = null,
-        bool tagForUnderAgeOfConsent = false, string[] testDeviceIdses = null,
+        bool tagForUnderAgeOfConsent = false, string[] testDeviceIds = null,
         DebugGeography geography = DebugGeography.Disabled,
         bool initialiseConsentAtStartup = true)
     {
@@ -33,7 +33,7 @@ internal class UMPImplementation
         _nativeAdsId = nativeAdsId;
         _openAdsId = openAdsId;
         _tagForUnderAgeOfConsent = tagForUnderAgeOfConsent;
-        _testDeviceIds = testDeviceIdses;
+        _testDeviceIds = testDeviceIds;
         _geography = geography;
         _initialiseConsentAtStartup = initialiseConsentAtStartup;
 

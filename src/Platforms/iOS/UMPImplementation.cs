@@ -5,8 +5,8 @@ using Microsoft.Maui.ApplicationModel;
 using UMPConsentForm=MT.UMP.iOS.UMPConsentForm;
 using UMPConsentInformation=MT.UMP.iOS.UMPConsentInformation;
 using UMPConsentStatus=MT.UMP.iOS.UMPConsentStatus;
-using UMPConsentDebugGeography=MT.UMP.iOS.UMPDebugGeography;
-using UMPConsentDebugSettings=MT.UMP.iOS.UMPDebugSettings;
+using UMPDebugGeography=MT.UMP.iOS.UMPDebugGeography;
+using UMPDebugSettings=MT.UMP.iOS.UMPDebugSettings;
 using UMPPrivacyOptionsRequirementStatus=MT.UMP.iOS.UMPPrivacyOptionsRequirementStatus;
 
 namespace Plugin.CaltaFen.Platforms.iOS
@@ -30,7 +30,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
 
         private bool _tagForUnderAgeOfConsent;
         private string[] _testDeviceIds;
-        private UMPConsentDebugGeography _geography;
+        private UMPDebugGeography _geography;
         private readonly bool _initialiseConsentAtStartup;
         /// <summary>
         /// True only for a request from InitialiseConsent, which lets it run when startup consent
@@ -51,11 +51,11 @@ namespace Plugin.CaltaFen.Platforms.iOS
         /// <param name="nativeAdsId">The ID for native ads.</param>
         /// <param name="openAdsId">The ID for open ads.</param>
         /// <param name="tagForUnderAgeOfConsent">Indicates whether to tag for under-age of consent.</param>
-        /// <param name="testDeviceIdses">An array of test device IDs.</param>
+        /// <param name="testDeviceIds">An array of test device IDs.</param>
         /// <param name="geography">The debug geography for consent location testing.</param>
         /// <param name="initialiseConsentAtStartup">Indicates whether to initialise consent at startup. If false, InitialiseConsent must be called manually.</param>
         /// <param name="handleTrackingAuthorization">Indicates whether the plugin should request the iOS 14.5+ App Tracking Transparency authorization automatically (default true). Set it to false when your app calls RequestTrackingAuthorizationAsync itself, to avoid presenting the tracking dialog twice.</param>
-        public UMPImplementation(CaltaFen caltaFen, string nativeAdsId=null, string openAdsId=null, bool tagForUnderAgeOfConsent=false, string[] testDeviceIdses=null, UMPConsentDebugGeography geography=UMPConsentDebugGeography.Disabled, bool initialiseConsentAtStartup=true, bool handleTrackingAuthorization=true)
+        public UMPImplementation(CaltaFen caltaFen, string nativeAdsId=null, string openAdsId=null, bool tagForUnderAgeOfConsent=false, string[] testDeviceIds=null, UMPDebugGeography geography=UMPDebugGeography.Disabled, bool initialiseConsentAtStartup=true, bool handleTrackingAuthorization=true)
         {
             _caltaFen = caltaFen;
             // When unlicensed, the services stay null and consent is never started. Every ad call
@@ -74,7 +74,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
             }
 
             _tagForUnderAgeOfConsent = tagForUnderAgeOfConsent;
-            _testDeviceIds = testDeviceIdses;
+            _testDeviceIds = testDeviceIds;
             _geography = geography;
             _initialiseConsentAtStartup = initialiseConsentAtStartup;
             _handleTrackingAuthorization = handleTrackingAuthorization;
@@ -85,7 +85,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
 
             // Passes false because this is the startup request. It returns early when
             // initialiseConsentAtStartup is false.
-            InternalInitialiseConsent(false, tagForUnderAgeOfConsent, testDeviceIdses, geography);
+            InternalInitialiseConsent(false, tagForUnderAgeOfConsent, testDeviceIds, geography);
         }
 
         /// <summary>
@@ -94,12 +94,12 @@ namespace Plugin.CaltaFen.Platforms.iOS
         /// <param name="tagForUnderAgeOfConsent">Indicates whether to tag for under-age of consent.</param>
         /// <param name="testDeviceIds">An array of test device IDs.</param>
         /// <param name="geography">The debug geography for consent location testing.</param>
-        public void InitialiseConsent(bool? tagForUnderAgeOfConsent=null, string[] testDeviceIds=null, UMPConsentDebugGeography? geography=null)
+        public void InitialiseConsent(bool? tagForUnderAgeOfConsent=null, string[] testDeviceIds=null, UMPDebugGeography? geography=null)
         {
             InternalInitialiseConsent(true, tagForUnderAgeOfConsent, testDeviceIds, geography);
         }
 
-        private void InternalInitialiseConsent(bool manualRequest, bool? tagForUnderAgeOfConsent=null, string[] testDeviceIds=null, UMPConsentDebugGeography? geography=null)
+        private void InternalInitialiseConsent(bool manualRequest, bool? tagForUnderAgeOfConsent=null, string[] testDeviceIds=null, UMPDebugGeography? geography=null)
         {
             // A null argument keeps the earlier value. For example, InitialiseConsent() with no
             // arguments reuses the constructor's settings.
@@ -144,7 +144,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
                 return;
             }
 
-            var debugSettings = new UMPConsentDebugSettings();
+            var debugSettings = new UMPDebugSettings();
             // A null or empty array leaves the debug settings without test devices.
             if (_testDeviceIds is { Length: > 0 })
             {
