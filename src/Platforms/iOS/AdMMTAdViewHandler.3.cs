@@ -132,40 +132,40 @@ internal class AdMMTAdViewHandler : ViewHandler<IAdMMTAdView, GAMBannerView>
     {
         var platformHandler = new GAMBannerView();
         // Fallback of 320x50 is used when AdSize matches none of the cases below.
-        GADAdSize gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(320, 50));
+        GADAdSize adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(320, 50));
 
         if (VirtualView.AdSize == BannerSize.Smart)
         {
             // Adaptive sizes use the full screen width in the current orientation; the height is
             // chosen by the SDK, so rotation after creation keeps the old size.
-            gADAdSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIScreen.MainScreen.Bounds.Width);
+            adSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIScreen.MainScreen.Bounds.Width);
         }
         else if (VirtualView.AdSize == BannerSize.Banner)
         {
-            gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(320, 50));
+            adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(320, 50));
         }
         else if (VirtualView.AdSize == BannerSize.MediumRectangle)
         {
-            gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(300, 250));
+            adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(300, 250));
         }
         else if (VirtualView.AdSize == BannerSize.FullBanner)
         {
-            gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(468, 60));
+            adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(468, 60));
         }
         else if (VirtualView.AdSize == BannerSize.Leaderboard)
         {
-            gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(728, 90));
+            adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(728, 90));
         }
         else if (VirtualView.AdSize == BannerSize.LargeBanner)
         {
-            gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(320, 100));
+            adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CGSize(320, 100));
         }
         else if (VirtualView.AdSize == BannerSize.AnchoredAdaptive)
         {
-            gADAdSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIScreen.MainScreen.Bounds.Width);
+            adSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIScreen.MainScreen.Bounds.Width);
         }
 
-        platformHandler.AdSize = gADAdSize;
+        platformHandler.AdSize = adSize;
         return platformHandler;
     }
 

@@ -88,44 +88,43 @@ namespace Plugin.CaltaFen.Platforms.iOS
         protected override GAMBannerView CreatePlatformView()
         {
             // This 320x50 size is kept when AdSize matches none of the formats below.
-            var gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(320, 50));
+            var adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(320, 50));
 
             if (VirtualView.AdSize == BannerSize.Smart)
             {
                 // The adaptive width is taken from the screen bounds in the current orientation
                 // when the view is created, and MapAdSize does nothing, so a later AdSize change
                 // does not resize the banner.
-                gADAdSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIKit.UIScreen.MainScreen.Bounds.Width);
+                adSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIKit.UIScreen.MainScreen.Bounds.Width);
             }
             else if (VirtualView.AdSize == BannerSize.Banner)
             {
-                gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(320, 50));
+                adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(320, 50));
             }
             else if (VirtualView.AdSize == BannerSize.MediumRectangle)
             {
-                gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(300, 250));
+                adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(300, 250));
             }
             else if (VirtualView.AdSize == BannerSize.FullBanner)
             {
-                gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(468, 60));
+                adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(468, 60));
             }
             else if (VirtualView.AdSize == BannerSize.Leaderboard)
             {
-                gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(728, 90));
+                adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(728, 90));
             }
             else if (VirtualView.AdSize == BannerSize.LargeBanner)
             {
-                gADAdSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(320, 100));
+                adSize = GADAdSizeFunctions.GADAdSizeFromCGSize(new CoreGraphics.CGSize(320, 100));
             }
             else if (VirtualView.AdSize == BannerSize.AnchoredAdaptive)
             {
-                gADAdSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIKit.UIScreen.MainScreen.Bounds.Width);
+                adSize = GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(UIKit.UIScreen.MainScreen.Bounds.Width);
             }
-            var mTGAMBannerView = new GAMBannerView
+            return new GAMBannerView
             {
-                AdSize = gADAdSize
+                AdSize = adSize
             };
-            return mTGAMBannerView;
         }
 
         public static void MapAdsId(AdMMTAdViewHandler handler, IAdMMTAdView view)
@@ -143,8 +142,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
         /// </summary>
         public UIViewController GetVisibleViewController()
         {
-            UIViewController viewController = null;
-            viewController = UIApplication.SharedApplication.KeyWindow?.RootViewController;
+            UIViewController viewController = UIApplication.SharedApplication.KeyWindow?.RootViewController;
             while (viewController?.PresentedViewController != null)
             {
                 viewController = viewController.PresentedViewController;
@@ -160,7 +158,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
             {
                 if (CrossCaltaFen.Current.DebugMode)
                 {
-                    Console.WriteLine($"AdsId is empty. Cannot load the ad");
+                    Console.WriteLine("AdsId is empty. Cannot load the ad");
                 }
                 return;
             }

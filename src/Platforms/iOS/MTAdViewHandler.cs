@@ -112,10 +112,10 @@ internal class MTAdViewHandler : ViewHandler<IMTAdView, GADBannerView>, IMTAdVie
 
         // The adaptive anchored size uses the screen width in the current orientation. It is fixed
         // at creation and is not recomputed on rotation.
-        GADAdSize GetSize =
+        GADAdSize adSize =
             GADAdSizeFunctions.GADCurrentOrientationAnchoredAdaptiveBannerAdSizeWithWidth(
                 UIScreen.MainScreen.Bounds.Size.Width);
-        _adView = new GADBannerView(GetSize, new CGPoint(0, 0))
+        _adView = new GADBannerView(adSize, new CGPoint(0, 0))
         {
             AdUnitID = _adUnitId,
             RootViewController = visibleController
