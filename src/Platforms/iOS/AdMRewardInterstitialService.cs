@@ -31,7 +31,7 @@ internal class AdMRewardInterstitialService : GADFullScreenContentDelegate
             // A null request skips loading without raising any event.
             if (request == null) return;
 
-            GADRewardedInterstitialAd.Load(adUnit, request, (arg1, arg2) => RewardedInterstitialLoaded(arg1, arg2, queueId, options));
+            GADRewardedInterstitialAd.Load(adUnit, request, (rewardedInterstitialAd, error) => RewardedInterstitialLoaded(rewardedInterstitialAd, error, queueId, options));
         }
     }
 
@@ -48,12 +48,11 @@ internal class AdMRewardInterstitialService : GADFullScreenContentDelegate
                 // Server-side verification is attached only when options are given.
                 if (options != null)
                 {
-                    var p1 = new GADServerSideVerificationOptions()
+                    rewardedInterstitialAd.ServerSideVerificationOptions = new GADServerSideVerificationOptions()
                     {
                         UserIdentifier = options.UserId,
                         CustomRewardText = options.CustomData,
                     };
-                    rewardedInterstitialAd.ServerSideVerificationOptions = p1;
                 }
 
                 // This makes the full-screen callbacks below fire for this ad. The same instance

@@ -53,12 +53,11 @@ internal class AdMRewardService(CaltaFen mTAdmobImplementation) : GADFullScreenC
         {
             if (options != null)
             {
-                var serverSideVerificationOptions = new GADServerSideVerificationOptions
+                rewardedAd.ServerSideVerificationOptions = new GADServerSideVerificationOptions
                 {
                     UserIdentifier = options.UserId,
                     CustomRewardText = options.CustomData,
                 };
-                rewardedAd.ServerSideVerificationOptions = serverSideVerificationOptions;
             }
             
             rewardedAd.Delegate = this;

@@ -82,7 +82,7 @@ internal class RewardService:GADFullScreenContentDelegate
 			{
 				ErrorCode = (int?) error.Code,
 				ErrorMessage = error.Description,
-				ErrorDomain = error.Domain ?? null
+				ErrorDomain = error.Domain
 			});
 	}
 
