@@ -707,7 +707,7 @@ namespace Plugin.CaltaFen
 
 		private static void ApplyRequestOptions(GADRequest request)
 		{
-			var self = (IMTAdmob)CrossCaltaFen.Current;
+			var self = CrossCaltaFen.Current;
 			// Blank or whitespace-only URLs are ignored rather than sent.
 			if (!string.IsNullOrWhiteSpace(self.ContentUrl))
 			{
@@ -730,7 +730,7 @@ namespace Plugin.CaltaFen
 				// matches.
 				request.CustomTargeting = NSDictionary<NSString, NSObject>.FromObjectsAndKeys(
 					targeting.Values.Select(v => (NSObject)new NSString(v)).ToArray(),
-					targeting.Keys.Select(k => (NSString)new NSString(k)).ToArray());
+					targeting.Keys.Select(k => new NSString(k)).ToArray());
 			}
 		}
 
@@ -964,7 +964,7 @@ namespace Plugin.CaltaFen
 		}
 		#endregion
 
-		#region *** Admanageer Interstitial ***
+		#region *** Ad Manager Interstitial ***
 
 		/// <summary>
 		/// Determines whether [is ad manager interstitial loaded].
@@ -1270,7 +1270,7 @@ namespace Plugin.CaltaFen
 		}
 		#endregion
 
-		#region UIP
+		#region UMP
 		/// <summary>
 		/// Shows the UMP consent privacy options form
 		/// </summary>

@@ -454,7 +454,7 @@ namespace Plugin.CaltaFen.Interfaces
         event System.EventHandler OnAppOpenClicked;
         #endregion
 
-        #region Native mathods and events 
+        #region Native methods and events
         /// <summary>
         /// This event will be called when the Native Ad is loaded
         /// </summary>
