@@ -9,12 +9,12 @@ namespace Plugin.CaltaFen.Platforms.iOS;
 /// </summary>
 internal class MTMediaViewHandler : ViewHandler<IMTMediaView, GADMediaView>
 {
-    private static readonly PropertyMapper<IMTMediaView, MTMediaViewHandler> MTAdViewMapper =
+    private static readonly PropertyMapper<IMTMediaView, MTMediaViewHandler> MTMediaViewMapper =
         new(ViewMapper);
 
     private GADMediaView _mediaView;
 
-    public MTMediaViewHandler() : base(MTAdViewMapper)
+    public MTMediaViewHandler() : base(MTMediaViewMapper)
     {
     }
 

@@ -24,7 +24,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
         /// </summary>
         private bool _adLoaded;
 
-        public MTNativeAdViewHandler() : base(MTAdViewMapper)
+        public MTNativeAdViewHandler() : base(MTNativeAdViewMapper)
         {
         }
 
@@ -330,7 +330,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
             return null;
         }
 
-        static readonly PropertyMapper<IMTAdView, MTNativeAdViewHandler> MTAdViewMapper =
-            new PropertyMapper<IMTAdView, MTNativeAdViewHandler>(ViewMapper);
+        static readonly PropertyMapper<IMTNativeAdView, MTNativeAdViewHandler> MTNativeAdViewMapper =
+            new PropertyMapper<IMTNativeAdView, MTNativeAdViewHandler>(ViewMapper);
     }
 }

@@ -10,7 +10,7 @@ using UIKit;
 /// </summary>
 internal class MTRatingViewHandler : ViewHandler<IMTRatingView, UILabel>
 {
-    public MTRatingViewHandler() : base(_mtAdViewMapper)
+    public MTRatingViewHandler() : base(_mtRatingViewMapper)
     {
     }
 
@@ -30,5 +30,5 @@ internal class MTRatingViewHandler : ViewHandler<IMTRatingView, UILabel>
     /// <summary>
     /// Built from the base ViewMapper only, so no rating-specific properties are mapped.
     /// </summary>
-    static PropertyMapper<IMTMediaView, MTMediaViewHandler> _mtAdViewMapper = new PropertyMapper<IMTMediaView, MTMediaViewHandler>(ViewMapper);
+    static PropertyMapper<IMTRatingView, MTRatingViewHandler> _mtRatingViewMapper = new PropertyMapper<IMTRatingView, MTRatingViewHandler>(ViewMapper);
 }
