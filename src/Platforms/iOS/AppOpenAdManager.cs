@@ -115,7 +115,7 @@ namespace Plugin.CaltaFen.Platforms.iOS
 
             if (AppOpenAd != null)
             {
-                if (WasLoadTimeLessThanNHoursAgo(4))
+                if (WasLoadTimeLessThanNHoursAgo(timeoutInterval.TotalHours))
                 {
                     UIViewController presenter = _caltaFen.GetViewController();
                     if(presenter != null)
@@ -165,11 +165,11 @@ namespace Plugin.CaltaFen.Platforms.iOS
         /// </summary>
         private bool CanShowANewOpenAd() => (DateTime.Now - _lastShowAds).TotalMinutes > _caltaFen.MinutesBetweenOpenAds;
 
-        public bool IsAdAvailable() => AppOpenAd != null && WasLoadTimeLessThanNHoursAgo(4);
+        public bool IsAdAvailable() => AppOpenAd != null && WasLoadTimeLessThanNHoursAgo(timeoutInterval.TotalHours);
 
         /// <summary>
         /// Example: an ad loaded at 09:00 is usable until just before 13:00.
         /// </summary>
-        private bool WasLoadTimeLessThanNHoursAgo(long numHours) => (DateTime.Now - _loadTime).TotalHours < numHours;
+        private bool WasLoadTimeLessThanNHoursAgo(double numHours) => (DateTime.Now - _loadTime).TotalHours < numHours;
     }
 }
